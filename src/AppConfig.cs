@@ -94,6 +94,7 @@ namespace BirdcallConfig
                 {
                     Directory.CreateDirectory(DefaultCachePath());
                 }
+                ret = true;
             }
             catch
             {
