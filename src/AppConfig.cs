@@ -147,7 +147,7 @@ namespace BirdcallConfig
             }
             catch
             {
-                // failed to load config form xml file.
+                // failed to load config from xml file.
             }
             // A load failure of any kind leaves ret null, so Instance keeps the defaults it
             // already had.
@@ -207,11 +207,11 @@ namespace BirdcallConfig
             {
                 if (fromMember.MemberType == MemberTypes.Property || fromMember.MemberType == MemberTypes.Field)
                 {
-                    var toMenber = targets.Where(temp =>
+                    var toMember = targets.Where(temp =>
                         temp.Name.Equals(fromMember.Name)
                         && (temp.MemberType == MemberTypes.Field || temp.MemberType == MemberTypes.Property)
                     ).FirstOrDefault();
-                    if (toMenber != null)
+                    if (toMember != null)
                     {
                         // fromのフィールドの値をtoのフィールドにコピーする
                         object value = null;
@@ -223,13 +223,13 @@ namespace BirdcallConfig
                         {
                             value = ((FieldInfo)fromMember).GetValue(from);
                         }
-                        if (toMenber.MemberType == MemberTypes.Property)
+                        if (toMember.MemberType == MemberTypes.Property)
                         {
-                            ((PropertyInfo)toMenber).SetValue(to, value, null);
+                            ((PropertyInfo)toMember).SetValue(to, value, null);
                         }
                         else
                         {
-                            ((FieldInfo)toMenber).SetValue(to, value);
+                            ((FieldInfo)toMember).SetValue(to, value);
                         }
                     }
                 }
